@@ -19,6 +19,7 @@ public static partial class DiveSound {
 
     static readonly Dictionary<string, List<float[]>> clips = [];       // id -> variations
     static readonly Dictionary<string, float> lastPlayed = [];
+    static readonly Dictionary<string, Handle> interruptible = [];          // id -> its last sound that a replay cuts off
     static readonly System.Random rng = new();
     const int Rate = 48000;
     static readonly WaveFormat Format = WaveFormat.CreateIeeeFloatWaveFormat(Rate, 2);
@@ -120,7 +121,7 @@ public static partial class DiveSound {
     }
 
     // sounds on cooldown, losing their chance roll or too quiet are skipped
-    public static Handle Play(string id, GameObject source = null, bool loop = false) {
+    public static Handle Play(string id, GameObject source = null, bool loop = false, bool allowInterrupt = true) {
         if (mixer == null || !clips.TryGetValue(id, out var vars)) return null;
         var row = Array.Find(Sheets.Sounds, r => r.id == id);
         if (row == null) return null;
@@ -135,6 +136,9 @@ public static partial class DiveSound {
         // The cooldown starts only once a sound actually plays, not when it is skipped.
         lastPlayed[id] = Time.time;
         var h = new Handle(vars[rng.Next(vars.Count)], v, loop);
+        // Playing an id again cuts off its last sound, unless that one was played with allowInterrupt false.
+        if (interruptible.TryGetValue(id, out var previous)) previous.Stop();
+        if (allowInterrupt) interruptible[id] = h; else interruptible.Remove(id);
         // Play runs on the game thread while the output pulls from the mixer on its own thread.
         lock (mixer) mixer.AddMixerInput(h);
         return h;

@@ -96,6 +96,8 @@ public class UseETank : BaseState {
         Util.PlaySound("Play_item_use_fruit", gameObject);
         DiveSound.Play("etank_voice", gameObject);
         LightPillar.Create(transform, row);
+        // The flash is on the screen of the player whose body this is.
+        if (Plugin.ScreenFlashOn.Value && characterBody.hasEffectiveAuthority) ScreenFlash.Create(row);
         // The buff and heal run on the server only; the sounds and the pillar play on every
         // client.
         if (NetworkServer.active) {

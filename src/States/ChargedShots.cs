@@ -180,7 +180,7 @@ namespace CopyXSurvivor.States
     public class FireElemental : global::EntityStates.BaseSkillState
     {
         public float charge;
-        private static readonly string[] Elements = { "charge_fire", "charge_ice", "charge_thunder" };
+        internal static readonly string[] Elements = { "charge_fire", "charge_ice", "charge_thunder" };
         private float duration;
 
         public override void OnEnter()

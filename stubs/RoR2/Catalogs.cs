@@ -1,0 +1,120 @@
+// Stand-in for Risk of Rain 2's catalogs: BodyIndex and BodyCatalog (every body prefab of the
+// loaded content packs, the game's own first), SurvivorDef and SurvivorCatalog, and
+// ViewablesCatalog's nodes. The boot fills the catalogs once the content packs are loaded.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using RoR2.ContentManagement;
+using UnityEngine;
+
+namespace RoR2
+{
+    // Values are catalog indices cast to it.
+    public enum BodyIndex
+    {
+        None = -1
+    }
+
+    public static class BodyCatalog
+    {
+        static GameObject[] bodyPrefabs = new GameObject[0];
+        static CharacterBody[] bodyComponents = new CharacterBody[0];
+
+        public static int bodyCount => bodyPrefabs.Length;
+
+        // A body prefab's index; a spawned body answers with the index it was copied with.
+        public static BodyIndex FindBodyIndex(GameObject bodyObject)
+        {
+            if (!bodyObject) return BodyIndex.None;
+            int i = Array.IndexOf(bodyPrefabs, bodyObject);
+            if (i >= 0) return (BodyIndex)i;
+            var body = bodyObject.GetComponent<CharacterBody>();
+            return body && (int)body.bodyIndex >= 0 && (int)body.bodyIndex < bodyCount ? body.bodyIndex : BodyIndex.None;
+        }
+
+        public static GameObject GetBodyPrefab(BodyIndex bodyIndex) =>
+            (int)bodyIndex >= 0 && (int)bodyIndex < bodyCount ? bodyPrefabs[(int)bodyIndex] : null;
+
+        public static CharacterBody GetBodyPrefabBodyComponent(BodyIndex bodyIndex) =>
+            (int)bodyIndex >= 0 && (int)bodyIndex < bodyCount ? bodyComponents[(int)bodyIndex] : null;
+
+        // Each prefab's CharacterBody learns its index, which Instantiate copies into spawned bodies.
+        internal static void Init(ContentPack[] packs)
+        {
+            bodyPrefabs = packs.SelectMany(p => p.bodyPrefabs).ToArray();
+            bodyComponents = bodyPrefabs.Select(p => p.GetComponent<CharacterBody>()).ToArray();
+            for (int i = 0; i < bodyPrefabs.Length; i++)
+                if (bodyComponents[i]) bodyComponents[i].bodyIndex = (BodyIndex)i;
+            Debug.Log("[content] BodyCatalog: " + bodyCount + " bodies");
+        }
+    }
+
+    public enum SurvivorIndex
+    {
+        None = -1
+    }
+
+    public class SurvivorDef : ScriptableObject
+    {
+        public string cachedName;
+        public GameObject bodyPrefab;
+        public GameObject displayPrefab;
+        public string displayNameToken;
+        public string descriptionToken;
+        public string outroFlavorToken;
+        public string mainEndingEscapeFailureFlavorToken;
+        public Color primaryColor;
+        public float desiredSortPosition;
+        public SurvivorIndex survivorIndex = SurvivorIndex.None;
+    }
+
+    public static class SurvivorCatalog
+    {
+        static SurvivorDef[] survivorDefs = new SurvivorDef[0];
+
+        public static int survivorCount => survivorDefs.Length;
+        public static IEnumerable<SurvivorDef> allSurvivorDefs => survivorDefs;
+        // As character select lists them.
+        public static IEnumerable<SurvivorDef> orderedSurvivorDefs => survivorDefs.OrderBy(d => d.desiredSortPosition);
+
+        public static SurvivorDef GetSurvivorDef(SurvivorIndex survivorIndex) =>
+            (int)survivorIndex >= 0 && (int)survivorIndex < survivorCount ? survivorDefs[(int)survivorIndex] : null;
+
+        // The survivor of a body prefab, or of a spawned body by its body index.
+        public static SurvivorDef FindSurvivorDefFromBody(GameObject body)
+        {
+            if (!body) return null;
+            var def = survivorDefs.FirstOrDefault(d => d.bodyPrefab == body);
+            var bodyIndex = BodyCatalog.FindBodyIndex(body);
+            if (def == null && bodyIndex != BodyIndex.None) def = survivorDefs.FirstOrDefault(d => BodyCatalog.FindBodyIndex(d.bodyPrefab) == bodyIndex);
+            return def;
+        }
+
+        internal static void Init(ContentPack[] packs)
+        {
+            survivorDefs = packs.SelectMany(p => p.survivorDefs).ToArray();
+            for (int i = 0; i < survivorDefs.Length; i++) survivorDefs[i].survivorIndex = (SurvivorIndex)i;
+            Debug.Log("[content] SurvivorCatalog: " + string.Join(", ", orderedSurvivorDefs.Select(d => d.cachedName)));
+        }
+    }
+
+    public static class ViewablesCatalog
+    {
+        // A place in the tree of things the game marks as new until viewed (loadout variants...).
+        public class Node
+        {
+            public string name;
+            public bool isFolder;
+            public Node parent;
+            public List<Node> children = new List<Node>();
+
+            public Node(string name, bool isFolder, Node parent = null)
+            {
+                this.name = name;
+                this.isFolder = isFolder;
+                this.parent = parent;
+                parent?.children.Add(this);
+            }
+        }
+    }
+}
