@@ -7,6 +7,7 @@
 //                            the check lines LorviroTest writes beside it, printed at the end
 //   CopyXExample --play      a run with Copy X, played through his input bank
 using System;
+using Console = System.Console;
 using System.IO;
 using System.Linq;
 using BepInEx;
@@ -39,6 +40,8 @@ namespace CopyXExample
                 Engine.RunUntil(() => File.Exists(checks) && File.ReadAllText(checks).Contains("etank-works"), 600f);
                 Console.WriteLine("--- " + checks);
                 Console.Write(File.Exists(checks) ? File.ReadAllText(checks) : "(no check lines)\n");
+                // The runner takes its launch file away when it is done, so the next start is a plain one.
+                File.Delete(Path.Combine(Path.GetDirectoryName(checks), LorviroTest.Slug + ".json"));
             }
             else if (args.Contains("--play")) Player.Play();
             else Engine.Run(5f);

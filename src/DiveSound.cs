@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using NAudio.Wave;
 using NAudio.Wave.SampleProviders;
+using RoR2;
 using UnityEngine;
 
 namespace CopyXSurvivor;

@@ -11,7 +11,13 @@ namespace UnityEngine
 {
     public class Object
     {
-        public string name;
+        string nameValue;
+        // A component's name is its GameObject's.
+        public string name
+        {
+            get => this is Component c && !ReferenceEquals(c.gameObject, null) ? c.gameObject.name : nameValue;
+            set { if (this is Component c && !ReferenceEquals(c.gameObject, null)) c.gameObject.name = value; else nameValue = value; }
+        }
         internal bool destroyed;
         public HideFlags hideFlags;
 
@@ -131,7 +137,6 @@ namespace UnityEngine
         internal Component Add(Component c)
         {
             c.gameObject = this;
-            c.name = name;
             components.Add(c);
             return c;
         }
