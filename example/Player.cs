@@ -22,8 +22,10 @@ namespace CopyXExample
         // Hosts a lobby, picks the given body and starts the run; the local user's body once it spawns.
         public static CharacterBody StartRun(GameObject bodyPrefab)
         {
+            // A lobby still open goes when the new one is hosted.
+            var open = PreGameController.instance;
             RoR2.Console.instance.SubmitCmd(null, "transition_command \"gamemode ClassicRun; host 0;\"");
-            Engine.RunUntil(() => PreGameController.instance, 5f);
+            Engine.RunUntil(() => PreGameController.instance && PreGameController.instance != open, 5f);
             foreach (var user in NetworkUser.readOnlyLocalPlayersList) user.CmdSetBodyPreference(BodyCatalog.FindBodyIndex(bodyPrefab));
             Engine.Run(0.5f);
             RoR2.Console.instance.SubmitCmd(null, "pregame_start_run");

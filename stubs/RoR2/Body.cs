@@ -333,10 +333,11 @@ namespace RoR2
             ? healthComponent.body.teamComponent.teamIndex : TeamIndex.None;
     }
 
-    // The body's turning: it faces its move vector.
+    // The body's turning: it turns toward its move vector at its turn speed.
     public class CharacterDirection : MonoBehaviour
     {
         public Vector3 moveVector;
+        public float turnSpeed = 720f;
 
         public Vector3 forward
         {
@@ -350,7 +351,14 @@ namespace RoR2
 
         void FixedUpdate()
         {
-            if (moveVector.sqrMagnitude > 1e-4f) forward = moveVector;
+            var target = new Vector3(moveVector.x, 0f, moveVector.z);
+            if (target.sqrMagnitude < 1e-4f) return;
+            var now = forward;
+            float angle = Vector3.Angle(new Vector3(now.x, 0f, now.z), target);
+            float step = turnSpeed * Time.fixedDeltaTime;
+            // Turns the short way round about the up axis.
+            float sign = Vector3.Cross(now, target).y < 0f ? -1f : 1f;
+            forward = angle <= step ? target : Quaternion.AngleAxis(sign * step, Vector3.up) * now;
         }
     }
 

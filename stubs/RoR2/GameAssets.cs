@@ -99,9 +99,10 @@ namespace RoR2
             model.gameObject.AddComponent<ChildLocator>().transformPairs = new[] { new ChildLocator.NameTransformPair { name = "MuzzleRight", transform = muzzle } };
             if (health)
             {
+                // At the body's middle, where attacks aim.
                 var box = Child<CapsuleCollider>(model.gameObject, "HurtBox");
                 box.gameObject.layer = LayerIndex.entityPrecise.intVal;
-                box.center = new Vector3(0f, 0.9f, 0f);
+                box.transform.localPosition = new Vector3(0f, 0.91f, 0f);
                 box.height = 1.8f;
                 box.isTrigger = true;
                 box.gameObject.AddComponent<HurtBox>().healthComponent = health;
