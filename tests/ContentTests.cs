@@ -57,7 +57,7 @@ namespace CopyXSurvivor.Tests
             var visual = PreGameController.instance.characterDisplay.GetComponentInChildren<CopyXVisual>();
             Assert.True(visual.displayMode);
             Assert.Equal("select", visual.CurrentAnim);
-            Assert.True(visual.GetComponentsInChildren<SkinnedMeshRenderer>().Any(r => r.enabled && r.name.StartsWith("Changed_")));
+            Assert.Contains(visual.GetComponentsInChildren<SkinnedMeshRenderer>(), r => r.enabled && r.name.StartsWith("Changed_"));
         }
 
         [Fact]
