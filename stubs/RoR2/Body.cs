@@ -85,12 +85,12 @@ namespace RoR2
         public Texture portraitIcon;
         public float baseMaxHealth = 100f, levelMaxHealth = 30f;
         public float baseRegen = 1f, levelRegen = 0.2f;
-        public float baseArmor, levelArmor;
+        public float baseArmor;
         public float baseDamage = 12f, levelDamage = 2.4f;
-        public float baseAttackSpeed = 1f, levelAttackSpeed;
-        public float baseCrit = 1f, levelCrit;
-        public float baseMoveSpeed = 7f, levelMoveSpeed;
-        public float baseJumpPower = 15f, levelJumpPower;
+        public float baseAttackSpeed = 1f;
+        public float baseCrit = 1f;
+        public float baseMoveSpeed = 7f;
+        public float baseJumpPower = 15f;
         public float baseAcceleration = 80f;
         public int baseJumpCount = 1;
         public float level = 1f;
@@ -101,12 +101,11 @@ namespace RoR2
         // The stats, worked out from the base and level values.
         public float maxHealth => baseMaxHealth + levelMaxHealth * (level - 1f);
         public float regen => baseRegen + levelRegen * (level - 1f);
-        public float armor => baseArmor + levelArmor * (level - 1f);
         public float damage => baseDamage + levelDamage * (level - 1f);
-        public float attackSpeed => baseAttackSpeed + levelAttackSpeed * (level - 1f);
-        public float crit => baseCrit + levelCrit * (level - 1f);
-        public float moveSpeed => baseMoveSpeed + levelMoveSpeed * (level - 1f);
-        public float jumpPower => baseJumpPower + levelJumpPower * (level - 1f);
+        public float attackSpeed => baseAttackSpeed;
+        public float crit => baseCrit;
+        public float moveSpeed => baseMoveSpeed;
+        public float jumpPower => baseJumpPower;
         public float acceleration => baseAcceleration;
         public int maxJumpCount => baseJumpCount;
 
@@ -135,8 +134,6 @@ namespace RoR2
 
         public float aimTimer;
         readonly Dictionary<BuffDef, List<float>> timedBuffs = new Dictionary<BuffDef, List<float>>();
-
-        public string GetDisplayName() => Language.GetString(baseNameToken);
 
         // Keeps the body facing its aim for the given time.
         public void SetAimTimer(float duration) => aimTimer = Math.Max(aimTimer, duration);

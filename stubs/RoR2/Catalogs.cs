@@ -35,9 +35,6 @@ namespace RoR2
         public static GameObject GetBodyPrefab(BodyIndex bodyIndex) =>
             (int)bodyIndex >= 0 && (int)bodyIndex < bodyCount ? bodyPrefabs[(int)bodyIndex] : null;
 
-        public static CharacterBody GetBodyPrefabBodyComponent(BodyIndex bodyIndex) =>
-            (int)bodyIndex >= 0 && (int)bodyIndex < bodyCount ? bodyComponents[(int)bodyIndex] : null;
-
         // Each prefab's CharacterBody learns its index, which Instantiate copies into spawned bodies.
         internal static void Init(ContentPack[] packs)
         {

@@ -61,7 +61,7 @@ namespace RoR2
         }
     }
 
-    public enum AttackerFiltering { Default, AlwaysHit, NeverHitSelf, AlwaysHitSelf }
+    public enum AttackerFiltering { Default, NeverHitSelf }
 
     static class Hits
     {
@@ -81,7 +81,7 @@ namespace RoR2
     // Damages other teams' hurt boxes within its radius.
     public class BlastAttack
     {
-        public enum FalloffModel { None, Linear, SweetSpot }
+        public enum FalloffModel { None, Linear }
 
         public struct Result
         {
@@ -119,7 +119,7 @@ namespace RoR2
     // A hitscan shot along the aim; the first hurt box or wall stops it.
     public class BulletAttack
     {
-        public enum FalloffModel { None, DefaultBullet, Buckshot }
+        public enum FalloffModel { None, DefaultBullet }
 
         public GameObject owner, weapon, tracerEffectPrefab, hitEffectPrefab;
         public Vector3 origin, aimVector;
@@ -156,13 +156,13 @@ namespace RoR2
     // Finds hurt boxes by team, distance and angle from a search ray, and sorts them.
     public class BullseyeSearch
     {
-        public enum SortMode { None, Distance, Angle, DistanceAndAngle }
+        public enum SortMode { None, Distance, Angle }
 
         public TeamMask teamMaskFilter;
         public bool filterByLoS = true;
         public Vector3 searchOrigin, searchDirection;
-        public float minDistanceFilter, maxDistanceFilter = float.PositiveInfinity;
-        public float minAngleFilter, maxAngleFilter = 180f;
+        public float maxDistanceFilter = float.PositiveInfinity;
+        public float maxAngleFilter = 180f;
         public SortMode sortMode = SortMode.Distance;
         List<HurtBox> candidates = new List<HurtBox>();
 
@@ -176,13 +176,11 @@ namespace RoR2
                 {
                     Vector3 to = h.transform.position - searchOrigin;
                     float angle = Vector3.Angle(dir, to);
-                    return to.magnitude >= minDistanceFilter && to.magnitude <= maxDistanceFilter && angle >= minAngleFilter && angle <= maxAngleFilter
+                    return to.magnitude <= maxDistanceFilter && angle <= maxAngleFilter
                         && (!filterByLoS || !Physics.Raycast(searchOrigin, to, out _, to.magnitude, LayerIndex.world.mask));
                 }).ToList();
             if (sortMode == SortMode.Distance) candidates = candidates.OrderBy(h => (h.transform.position - searchOrigin).sqrMagnitude).ToList();
             else if (sortMode == SortMode.Angle) candidates = candidates.OrderBy(h => Vector3.Angle(dir, h.transform.position - searchOrigin)).ToList();
-            else if (sortMode == SortMode.DistanceAndAngle)
-                candidates = candidates.OrderBy(h => (h.transform.position - searchOrigin).magnitude * Vector3.Angle(dir, h.transform.position - searchOrigin)).ToList();
         }
 
         public void FilterOutGameObject(GameObject gameObject) =>
