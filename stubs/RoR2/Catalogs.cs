@@ -70,7 +70,6 @@ namespace RoR2
         static SurvivorDef[] survivorDefs = new SurvivorDef[0];
 
         public static int survivorCount => survivorDefs.Length;
-        public static IEnumerable<SurvivorDef> allSurvivorDefs => survivorDefs;
         // As character select lists them.
         public static IEnumerable<SurvivorDef> orderedSurvivorDefs => survivorDefs.OrderBy(d => d.desiredSortPosition);
 

@@ -155,7 +155,6 @@ namespace RoR2
         public NetworkUser currentNetworkUser;
         public CharacterMaster cachedMaster;
         public CharacterBody cachedBody => cachedMaster ? cachedMaster.GetBody() : null;
-        public GameObject cachedBodyObject => cachedBody ? cachedBody.gameObject : null;
     }
 
     public static class LocalUserManager

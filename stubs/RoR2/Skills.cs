@@ -65,7 +65,6 @@ namespace RoR2
         readonly List<Override> overrides = new List<Override>();
         SkillDef shown;
 
-        public SkillFamily skillFamily => _skillFamily;
         public SkillDef baseSkill => _skillFamily ? _skillFamily.defaultSkillDef : null;
 
         // The highest override, the latest of equals; else the family's default.

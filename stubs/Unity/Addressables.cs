@@ -12,7 +12,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
     {
         public T Result;
         public AsyncOperationStatus Status;
-        public bool IsDone => true;
         public T WaitForCompletion() => Result;
     }
 }

@@ -17,7 +17,6 @@ namespace UnityEngine
         public static float fixedDeltaTime = 0.02f;
         public static float fixedTime => Engine.fixedTime;
         public static float unscaledTime => Engine.time;
-        public static float unscaledDeltaTime => Engine.FrameDelta;
         public static float realtimeSinceStartup => Engine.time;
         public static float timeScale = 1f;
         public static int frameCount => Engine.frameCount;
@@ -26,7 +25,6 @@ namespace UnityEngine
     public static class Application
     {
         public static event Action quitting;
-        public static bool isPlaying => true;
         public static string version = "1.0";
         public static void Quit() => Engine.Quit();
         internal static void RaiseQuitting() => quitting?.Invoke();

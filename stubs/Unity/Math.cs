@@ -140,7 +140,6 @@ namespace UnityEngine
         public float r, g, b, a;
         public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public static Color white => new Color(1, 1, 1, 1);
-        public static Color black => new Color(0, 0, 0, 1);
         public static Color clear => new Color(0, 0, 0, 0);
         public static Color yellow => new Color(1, 0.92f, 0.016f, 1);
         public static Color Lerp(Color x, Color y, float t)
@@ -233,7 +232,6 @@ namespace UnityEngine
                 }
             }
         }
-        public static Vector3 onUnitSphere => insideUnitSphere.normalized;
     }
 
     public struct Rect

@@ -28,15 +28,10 @@ namespace UnityEngine.Networking
     public class NetworkIdentity : MonoBehaviour
     {
         [SerializeField] NetworkHash128 m_AssetId;
-        public NetworkHash128 assetId => m_AssetId;
-        public bool localPlayerAuthority = true;
     }
 
     public class NetworkBehaviour : MonoBehaviour
     {
-        public bool isServer => NetworkServer.active;
-        public bool isClient => true;
-        public bool hasAuthority => GetComponent<NetworkIdentity>() is var id && id && id.localPlayerAuthority || NetworkServer.active;
     }
 
     public class NetworkWriter

@@ -17,7 +17,6 @@ namespace UnityEngine
 
         public Transform parent { get => parentValue; set => SetParent(value, true); }
         public Transform root => parentValue == null ? this : parentValue.root;
-        public int childCount => children.Count;
         public Transform GetChild(int i) => children[i];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
@@ -32,8 +31,6 @@ namespace UnityEngine
             set => localRotation = parentValue == null ? value : Quaternion.Inverse(parentValue.rotation) * value;
         }
         public Vector3 lossyScale => parentValue == null ? localScale : Vector3.Scale(parentValue.lossyScale, localScale);
-        public Vector3 eulerAngles { set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { set => localRotation = Quaternion.Euler(value); }
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
         public Vector3 up => rotation * Vector3.up;
         public Vector3 right => rotation * Vector3.right;
@@ -44,7 +41,6 @@ namespace UnityEngine
             Vector3 s = lossyScale, l = Quaternion.Inverse(rotation) * (p - position);
             return new Vector3(s.x != 0 ? l.x / s.x : 0, s.y != 0 ? l.y / s.y : 0, s.z != 0 ? l.z / s.z : 0);
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         public void LookAt(Vector3 target) => rotation = Quaternion.LookRotation(target - position);
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
