@@ -25,7 +25,7 @@ namespace CopyXSurvivor.Tests
         [Fact]
         public void CopyBusterStreamsShotsWhileHeld()
         {
-            var lemurian = Game.Lemurian(body.transform.position + Vector3.forward * 10f);
+            var lemurian = Game.Lemurian(body.transform.position + Vector3.forward * 8.8f);
             Game.Aim(body, lemurian.corePosition);
             var log = Game.Log(() => { Game.Hold(ref body.inputBank.skill1, 0.9f); Engine.Run(1f); });
             // Shots at 0, 0.2, ... 0.8 s: the one due after the release ends the stream instead.

@@ -239,6 +239,7 @@ namespace RoR2.Projectile
         public GameObject owner;
         public float radius = 0.3f;
         bool hit;
+        Vector3? last;
 
         void FixedUpdate()
         {
@@ -246,12 +247,25 @@ namespace RoR2.Projectile
             float r = radius * transform.lossyScale.x;
             var ownerHealth = owner ? owner.GetComponent<HealthComponent>() : null;
             var team = owner && owner.GetComponent<TeamComponent>() ? owner.GetComponent<TeamComponent>().teamIndex : TeamIndex.None;
-            var touched = Physics.OverlapSphere(transform.position, r, LayerIndex.entityPrecise.mask | LayerIndex.world.mask, QueryTriggerInteraction.Collide);
-            var victim = Hits.Victims(touched).FirstOrDefault(v => v.health != ownerHealth && FriendlyFireManager.ShouldDirectHitProceed(v.health, team)).health;
-            if (!victim && !touched.Any(c => c.gameObject.layer == LayerIndex.world.intVal)) return;
-            hit = true;
-            Impact(victim);
-            Destroy(gameObject);
+            int mask = LayerIndex.entityPrecise.mask | LayerIndex.world.mask;
+            // What it passed on the way from where the last step left it, nearest first, then what it touches
+            // here: a fast shot doesn't step over a body.
+            var from = last ?? transform.position;
+            var path = transform.position - from;
+            last = transform.position;
+            var touched = Physics.SphereCastAll(from, r, path, path.magnitude, mask, QueryTriggerInteraction.Collide)
+                .Select(h => (h.collider, at: from + path.normalized * h.distance))
+                .Concat(Physics.OverlapSphere(transform.position, r, mask, QueryTriggerInteraction.Collide).Select(c => (c, at: transform.position)));
+            foreach (var (c, at) in touched)
+            {
+                var victim = Hits.Victims([c]).FirstOrDefault(v => v.health != ownerHealth && FriendlyFireManager.ShouldDirectHitProceed(v.health, team)).health;
+                if (!victim && c.gameObject.layer != LayerIndex.world.intVal) continue;
+                hit = true;
+                transform.position = at;
+                Impact(victim);
+                Destroy(gameObject);
+                return;
+            }
         }
 
         void Impact(HealthComponent victim)

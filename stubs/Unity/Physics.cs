@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's physics queries against the colliders in the scene: box, sphere
-// and capsule, axis-aligned. Raycast, SphereCast and OverlapSphere, with layer masks.
+// and capsule, axis-aligned. Raycast, SphereCast(All) and OverlapSphere, with layer masks.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -97,12 +97,19 @@ namespace UnityEngine
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance, int layerMask, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
             SphereCast(origin, 0f, direction, out hit, maxDistance, layerMask, q);
 
-        // The nearest hit of a sphere moved along the direction: a ray against each box grown by the radius.
+        // The nearest hit of a sphere moved along the direction.
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hit, float maxDistance, int layerMask, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
         {
-            hit = default;
+            var hits = SphereCastAll(origin, radius, direction, maxDistance, layerMask, q);
+            hit = hits.FirstOrDefault();
+            return hits.Length > 0;
+        }
+
+        // Every hit of a sphere moved along the direction, nearest first: a ray against each box grown by the radius.
+        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            var hits = new List<RaycastHit>();
             direction = direction.normalized;
-            float best = float.MaxValue;
             foreach (var c in Live(layerMask, q))
             {
                 var b = c.WorldBox;
@@ -121,13 +128,12 @@ namespace UnityEngine
                     tFar = Math.Min(tFar, t2);
                     if (tNear > tFar) miss = true;
                 }
-                if (miss || axis < 0 || tNear >= best) continue;
-                best = tNear;
+                if (miss || axis < 0) continue;
                 var n = Vector3.zero; n[axis] = sign;
                 Vector3 centre = origin + direction * tNear;
-                hit = new RaycastHit { distance = tNear, normal = n, point = centre - n * radius, collider = c };
+                hits.Add(new RaycastHit { distance = tNear, normal = n, point = centre - n * radius, collider = c });
             }
-            return best < float.MaxValue;
+            return hits.OrderBy(h => h.distance).ToArray();
         }
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
