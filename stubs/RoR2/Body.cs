@@ -180,15 +180,7 @@ namespace RoR2
         }
     }
 
-    public class PlayerCharacterMasterController : MonoBehaviour
-    {
-        public NetworkUser networkUser;
-    }
-
-    public struct ProcChainMask
-    {
-        public uint mask;
-    }
+    public struct ProcChainMask { }
 
     [Flags]
     public enum DamageType : uint
@@ -231,7 +223,6 @@ namespace RoR2
         public Vector3 position, force;
         public float procCoefficient = 1f;
         public DamageTypeCombo damageType;
-        public ProcChainMask procChainMask;
     }
 
     // What the client hears of damage dealt.
@@ -376,7 +367,7 @@ namespace RoR2
 
         public Vector3 moveVector;
         public Vector3 aimDirection = Vector3.forward;
-        public ButtonState skill1, skill2, skill3, skill4, jump, sprint, activateEquipment, activateKeyItem;
+        public ButtonState skill1, skill2, skill3, skill4, jump, activateKeyItem;
 
         public Vector3 aimOrigin => transform.position + Vector3.up * 0.5f;
         public Ray GetAimRay() => new Ray(aimOrigin, aimDirection);

@@ -22,14 +22,11 @@ namespace RoR2
 
         public static int bodyCount => bodyPrefabs.Length;
 
-        // A body prefab's index; a spawned body answers with the index it was copied with.
+        // A body prefab's index.
         public static BodyIndex FindBodyIndex(GameObject bodyObject)
         {
-            if (!bodyObject) return BodyIndex.None;
-            int i = Array.IndexOf(bodyPrefabs, bodyObject);
-            if (i >= 0) return (BodyIndex)i;
-            var body = bodyObject.GetComponent<CharacterBody>();
-            return body && (int)body.bodyIndex >= 0 && (int)body.bodyIndex < bodyCount ? body.bodyIndex : BodyIndex.None;
+            int i = bodyObject ? Array.IndexOf(bodyPrefabs, bodyObject) : -1;
+            return i >= 0 ? (BodyIndex)i : BodyIndex.None;
         }
 
         public static GameObject GetBodyPrefab(BodyIndex bodyIndex) =>
@@ -62,7 +59,6 @@ namespace RoR2
         public string mainEndingEscapeFailureFlavorToken;
         public Color primaryColor;
         public float desiredSortPosition;
-        public SurvivorIndex survivorIndex = SurvivorIndex.None;
     }
 
     public static class SurvivorCatalog
@@ -73,23 +69,13 @@ namespace RoR2
         // As character select lists them.
         public static IEnumerable<SurvivorDef> orderedSurvivorDefs => survivorDefs.OrderBy(d => d.desiredSortPosition);
 
-        public static SurvivorDef GetSurvivorDef(SurvivorIndex survivorIndex) =>
-            (int)survivorIndex >= 0 && (int)survivorIndex < survivorCount ? survivorDefs[(int)survivorIndex] : null;
-
-        // The survivor of a body prefab, or of a spawned body by its body index.
-        public static SurvivorDef FindSurvivorDefFromBody(GameObject body)
-        {
-            if (!body) return null;
-            var def = survivorDefs.FirstOrDefault(d => d.bodyPrefab == body);
-            var bodyIndex = BodyCatalog.FindBodyIndex(body);
-            if (def == null && bodyIndex != BodyIndex.None) def = survivorDefs.FirstOrDefault(d => BodyCatalog.FindBodyIndex(d.bodyPrefab) == bodyIndex);
-            return def;
-        }
+        // The survivor of a body prefab.
+        public static SurvivorDef FindSurvivorDefFromBody(GameObject body) =>
+            body ? survivorDefs.FirstOrDefault(d => d.bodyPrefab == body) : null;
 
         internal static void Init(ContentPack[] packs)
         {
             survivorDefs = packs.SelectMany(p => p.survivorDefs).ToArray();
-            for (int i = 0; i < survivorDefs.Length; i++) survivorDefs[i].survivorIndex = (SurvivorIndex)i;
             Debug.Log("[content] SurvivorCatalog: " + string.Join(", ", orderedSurvivorDefs.Select(d => d.cachedName)));
         }
     }

@@ -83,10 +83,7 @@ namespace RoR2
     {
         public enum FalloffModel { None, Linear }
 
-        public struct Result
-        {
-            public int hitCount;
-        }
+        public struct Result { }
 
         public GameObject attacker, inflictor;
         public TeamIndex teamIndex;
@@ -112,7 +109,7 @@ namespace RoR2
                 hits++;
             }
             Debug.Log("[blast] r " + radius + " at " + position + " hits " + hits);
-            return new Result { hitCount = hits };
+            return new Result();
         }
     }
 
@@ -194,7 +191,7 @@ namespace RoR2.Projectile
 {
     public struct FireProjectileInfo
     {
-        public GameObject projectilePrefab, owner, target;
+        public GameObject projectilePrefab, owner;
         public Vector3 position;
         public Quaternion rotation;
         public float damage, force;

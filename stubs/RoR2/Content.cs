@@ -23,21 +23,18 @@ namespace RoR2.ContentManagement
 
     public class LoadStaticContentAsyncArgs
     {
-        public float progress;
-        public void ReportProgress(float fraction) => progress = fraction;
+        public void ReportProgress(float fraction) { }
     }
 
     public class GetContentPackAsyncArgs
     {
         public ContentPack output;
-        public float progress;
-        public void ReportProgress(float fraction) => progress = fraction;
+        public void ReportProgress(float fraction) { }
     }
 
     public class FinalizeAsyncArgs
     {
-        public float progress;
-        public void ReportProgress(float fraction) => progress = fraction;
+        public void ReportProgress(float fraction) { }
     }
 
     public static class ContentManager
@@ -102,9 +99,6 @@ namespace RoR2.ContentManagement
     public class NamedAssetCollection<T> : IEnumerable<T>
     {
         readonly List<T> assets = new List<T>();
-
-        public int Length => assets.Count;
-        public T this[int i] => assets[i];
 
         public void Add(T[] newAssets)
         {

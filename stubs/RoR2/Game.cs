@@ -108,8 +108,7 @@ namespace RoR2
                     else Debug.Log("gamemode is " + PreGameController.gameModeName);
                     break;
                 case "host":
-                    int.TryParse(args.FirstOrDefault(), out int maxPlayers);
-                    NetworkManagerSystem.Host(maxPlayers);
+                    NetworkManagerSystem.Host();
                     break;
                 case "pregame_start_run":
                     if (PreGameController.instance) PreGameController.instance.StartRun();
@@ -152,7 +151,6 @@ namespace RoR2
     public class LocalUser
     {
         public UserProfile userProfile;
-        public NetworkUser currentNetworkUser;
         public CharacterMaster cachedMaster;
         public CharacterBody cachedBody => cachedMaster ? cachedMaster.GetBody() : null;
     }
@@ -194,7 +192,6 @@ namespace RoR2
                 var user = new GameObject("NetworkUser", typeof(NetworkIdentity), typeof(NetworkUser)).GetComponent<NetworkUser>();
                 user.localUser = localUser;
                 user.bodyIndexPreference = commando;
-                localUser.currentNetworkUser = user;
                 localPlayers.Add(user);
                 Debug.Log("[lobby] " + user.userName + " joined");
             }
@@ -202,11 +199,7 @@ namespace RoR2
 
         internal static void DestroyLocalPlayers()
         {
-            foreach (var user in localPlayers)
-            {
-                if (user.localUser != null) user.localUser.currentNetworkUser = null;
-                if (user) DestroyImmediate(user.gameObject);
-            }
+            foreach (var user in localPlayers) if (user) DestroyImmediate(user.gameObject);
             localPlayers.Clear();
         }
     }
@@ -283,10 +276,9 @@ namespace RoR2
             int i = 0;
             foreach (var user in NetworkUser.readOnlyLocalPlayersList)
             {
-                var masterObject = new GameObject("PlayerMaster", typeof(CharacterMaster), typeof(PlayerCharacterMasterController));
+                var masterObject = new GameObject("PlayerMaster", typeof(CharacterMaster));
                 made.Add(masterObject);
                 var master = masterObject.GetComponent<CharacterMaster>();
-                masterObject.GetComponent<PlayerCharacterMasterController>().networkUser = user;
                 master.bodyPrefab = BodyCatalog.GetBodyPrefab(user.bodyIndexPreference) ?? BodyCatalog.GetBodyPrefab(commando);
                 master.teamIndex = TeamIndex.Player;
                 if (user.localUser != null) user.localUser.cachedMaster = master;
@@ -367,15 +359,11 @@ namespace RoR2.Networking
     // active with a lobby holding a network user per local user.
     public class NetworkManagerSystem
     {
-        public static NetworkManagerSystem singleton;
-        public int maxPlayers;
-
-        internal static void Host(int maxPlayers)
+        internal static void Host()
         {
             Run.End();
             PreGameController.Close();
             NetworkUser.DestroyLocalPlayers();
-            singleton = new NetworkManagerSystem { maxPlayers = maxPlayers };
             NetworkServer.active = true;
             Debug.Log("[network] hosting");
             NetworkUser.CreateLocalPlayers();

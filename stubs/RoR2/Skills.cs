@@ -156,7 +156,6 @@ namespace RoR2
         public struct PassiveSkill
         {
             public bool enabled;
-            public string skillNameToken, skillDescriptionToken;
         }
 
         public GenericSkill primary, secondary, utility, special;

@@ -6,12 +6,9 @@ using UnityEngine.ResourceManagement.AsyncOperations;
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
 {
-    public enum AsyncOperationStatus { None, Succeeded, Failed }
-
     public struct AsyncOperationHandle<T>
     {
         public T Result;
-        public AsyncOperationStatus Status;
         public T WaitForCompletion() => Result;
     }
 }
@@ -30,9 +27,9 @@ namespace UnityEngine.AddressableAssets
         {
             string k = key as string ?? "";
             if (!loaded.TryGetValue(k, out var asset) && catalog.TryGetValue(k, out var make)) loaded[k] = asset = make();
-            if (asset is T t) return new AsyncOperationHandle<T> { Result = t, Status = AsyncOperationStatus.Succeeded };
+            if (asset is T t) return new AsyncOperationHandle<T> { Result = t };
             Debug.LogError("InvalidKeyException: No Location found for Key=" + k);
-            return new AsyncOperationHandle<T> { Status = AsyncOperationStatus.Failed };
+            return new AsyncOperationHandle<T>();
         }
     }
 

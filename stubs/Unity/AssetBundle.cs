@@ -79,12 +79,8 @@ namespace UnityEngine
             return m;
         }
 
-        public string[] GetAllAssetNames() => assets.Keys.Select(k => k.ToLowerInvariant()).ToArray();
         public T LoadAsset<T>(string name) where T : Object =>
             assets.FirstOrDefault(a => a.Value is T && (string.Equals(a.Key, name, StringComparison.OrdinalIgnoreCase) || string.Equals(a.Value.name, name, StringComparison.OrdinalIgnoreCase))).Value as T;
-        public Object LoadAsset(string name) => LoadAsset<Object>(name);
         public T[] LoadAllAssets<T>() where T : Object => assets.Values.OfType<T>().ToArray();
-        public Object[] LoadAllAssets() => assets.Values.ToArray();
-        public void Unload(bool unloadAllLoadedObjects) { }
     }
 }

@@ -18,22 +18,17 @@ namespace UnityEngine
         public static float fixedTime => Engine.fixedTime;
         public static float unscaledTime => Engine.time;
         public static float realtimeSinceStartup => Engine.time;
-        public static float timeScale = 1f;
-        public static int frameCount => Engine.frameCount;
     }
 
     public static class Application
     {
         public static event Action quitting;
-        public static string version = "1.0";
-        public static void Quit() => Engine.Quit();
         internal static void RaiseQuitting() => quitting?.Invoke();
     }
 
     public static class Debug
     {
         public static void Log(object m) => Console.WriteLine(m);
-        public static void LogWarning(object m) => Console.WriteLine("Warning: " + m);
         public static void LogError(object m) => Console.WriteLine("Error: " + m);
         public static void LogException(Exception e) => Console.WriteLine("Exception: " + e);
     }
@@ -42,7 +37,6 @@ namespace UnityEngine
     public class WaitForSeconds : YieldInstruction { internal float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
     public class WaitForSecondsRealtime : YieldInstruction { internal float seconds; public WaitForSecondsRealtime(float seconds) { this.seconds = seconds; } }
     public class WaitForFixedUpdate : YieldInstruction { }
-    public class WaitForEndOfFrame : YieldInstruction { }
 
     public class Coroutine : YieldInstruction
     {
@@ -57,14 +51,12 @@ namespace UnityEngine
     {
         internal static float time, fixedTime;
         internal static bool inFixed;
-        internal static int frameCount;
         public const float FrameDelta = 1f / 60f;
 
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly HashSet<Component> awoken = new HashSet<Component>(), started = new HashSet<Component>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<Object> toDestroy = new List<Object>();
-        static readonly List<(Object o, float at)> destroyLater = new List<(Object, float)>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
         internal static void Register(GameObject g) => objects.Add(g);
@@ -122,7 +114,6 @@ namespace UnityEngine
 
         public static void Step()
         {
-            frameCount++;
             time += FrameDelta;
             while (fixedTime + Time.fixedDeltaTime <= time + 1e-6f)
             {
@@ -143,11 +134,8 @@ namespace UnityEngine
                 if (started.Add(b)) Send(b, "Start");
                 Send(b, "Update");
             }
-            Resume(c => c.waiting == null || c.waiting is WaitForSeconds || c.waiting is WaitForSecondsRealtime ? time >= c.until
-                : c.waiting is Coroutine w ? w.done : false);
+            Resume(c => (c.waiting == null || c.waiting is WaitForSeconds || c.waiting is WaitForSecondsRealtime) && time >= c.until);
             foreach (var b in Running()) if (b && b.isActiveAndEnabled) Send(b, "LateUpdate");
-            Resume(c => c.waiting is WaitForEndOfFrame);
-            foreach (var (o, at) in destroyLater.Where(d => d.at <= time).ToList()) { destroyLater.Remove((o, at)); DestroyNow(o); }
             foreach (var o in toDestroy.ToList()) DestroyNow(o);
             toDestroy.Clear();
         }
@@ -184,11 +172,6 @@ namespace UnityEngine
             return c;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner)
-        {
-            foreach (var c in coroutines.Where(c => c.owner == (object)owner)) c.done = true;
-        }
-
         static void Resume(Func<Coroutine, bool> ready)
         {
             foreach (var c in coroutines.ToList())
@@ -207,13 +190,11 @@ namespace UnityEngine
             catch (Exception e) { Debug.LogException(e); more = false; }
             if (!more) { c.done = true; return; }
             object y = c.routine.Current;
-            if (y is IEnumerator nested) y = StartCoroutine(c.owner, nested);
             c.waiting = y;
             c.until = y is WaitForSeconds w ? time + w.seconds : y is WaitForSecondsRealtime r ? time + r.seconds : time;
         }
 
         internal static void DestroyAtFrameEnd(Object o) { if (!toDestroy.Contains(o)) toDestroy.Add(o); }
-        internal static void DestroyLater(Object o, float at) => destroyLater.Add((o, at));
 
         internal static void DestroyNow(Object o)
         {

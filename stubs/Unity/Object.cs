@@ -19,7 +19,6 @@ namespace UnityEngine
             set { if (this is Component c && !ReferenceEquals(c.gameObject, null)) c.gameObject.name = value; else nameValue = value; }
         }
         internal bool destroyed;
-        public HideFlags hideFlags;
 
         // A destroyed object compares equal to null, as in Unity.
         public static implicit operator bool(Object o) => !ReferenceEquals(o, null) && !o.destroyed;
@@ -43,7 +42,6 @@ namespace UnityEngine
             if (go) { go.transform.position = position; go.transform.rotation = rotation; }
             return copy;
         }
-        public static Object Instantiate(Object original) => Instantiate(original, null, false);
 
         static Object Instantiate(Object original, Transform parent, bool worldPositionStays)
         {
@@ -74,22 +72,13 @@ namespace UnityEngine
             return clone;
         }
 
-        public static void Destroy(Object o) => Destroy(o, 0f);
-        public static void Destroy(Object o, float t)
-        {
-            if (!o) return;
-            if (t > 0f) Engine.DestroyLater(o, Time.time + t);
-            else Engine.DestroyAtFrameEnd(o);
-        }
+        public static void Destroy(Object o) { if (o) Engine.DestroyAtFrameEnd(o); }
         public static void DestroyImmediate(Object o) => Engine.DestroyNow(o);
         public static void DontDestroyOnLoad(Object o) { }
 
         public static T FindObjectOfType<T>() where T : Object => Engine.Live<T>().FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => Engine.Live<T>().ToArray();
     }
-
-    [Flags]
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
 
     public class ScriptableObject : Object
     {
@@ -155,8 +144,6 @@ namespace UnityEngine
         public T[] GetComponents<T>() => components.Where(c => c && c is T).Cast<T>().ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => transform.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => transform.GetComponentInParent<T>();
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
 
         public static GameObject Find(string name) => Engine.Live<GameObject>().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 
@@ -176,16 +163,13 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        public string tag => gameObject.tag;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type t) => gameObject.GetComponent(t);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => transform.GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => transform.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => transform.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => transform.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => transform.GetComponentInParent<T>();
-        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
         public bool CompareTag(string t) => gameObject.tag == t;
     }
 
@@ -208,14 +192,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
-        public void StopCoroutine(Coroutine c) { if (c != null) c.done = true; }
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
-        public void Invoke(string method, float delay) => StartCoroutine(InvokeLater(method, delay));
-        IEnumerator InvokeLater(string method, float delay)
-        {
-            yield return new WaitForSeconds(delay);
-            GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(this, null);
-        }
     }
 
     // Instantiate's copy: the hierarchy first, then every field, references inside it pointed at the copy.

@@ -20,7 +20,6 @@ namespace UnityEngine
         public Vector3 point, normal;
         public float distance;
         public Collider collider;
-        public Transform transform => collider ? collider.transform : null;
     }
 
     public class Collider : Behaviour
@@ -34,7 +33,6 @@ namespace UnityEngine
             var b = WorldBox;
             return (Vector3.Max(b.min - p, Vector3.Max(Vector3.zero, p - b.max))).magnitude;
         }
-        public Bounds bounds => WorldBox;
     }
 
     public class BoxCollider : Collider
@@ -93,7 +91,6 @@ namespace UnityEngine
 
         public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance, int layerMask) =>
             SphereCast(ray.origin, 0f, ray.direction, out hit, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal);
-        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance) => Raycast(ray, out hit, maxDistance, ~0);
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance, int layerMask, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
             SphereCast(origin, 0f, direction, out hit, maxDistance, layerMask, q);
 
@@ -138,6 +135,5 @@ namespace UnityEngine
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
             Live(layerMask, q).Where(c => c.DistanceTo(position) <= radius).ToArray();
-        public static Collider[] OverlapSphere(Vector3 position, float radius) => OverlapSphere(position, radius, ~0);
     }
 }

@@ -34,25 +34,16 @@ namespace UnityEngine
         readonly HashSet<string> keywords = new HashSet<string>();
 
         public Material(Shader shader) { this.shader = shader; name = shader ? shader.name : "Material"; }
-        public Material(Material source)
-        {
-            shader = source.shader; name = source.name; renderQueue = source.renderQueue;
-            values = new Dictionary<string, object>(source.values);
-            keywords = new HashSet<string>(source.keywords);
-        }
 
         public bool HasProperty(string p) => values.ContainsKey(p) || shader && shader.properties.Contains(p);
         public void SetColor(string p, Color c) => values[p] = c;
         public Color GetColor(string p) => values.TryGetValue(p, out var v) && v is Color c ? c : Color.clear;
         public void SetFloat(string p, float f) => values[p] = f;
-        public float GetFloat(string p) => values.TryGetValue(p, out var v) && v is float f ? f : 0f;
         public void SetTexture(string p, Texture t) => values[p] = t;
         public Texture GetTexture(string p) => values.TryGetValue(p, out var v) ? v as Texture : null;
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public void EnableKeyword(string k) => keywords.Add(k);
-        public void DisableKeyword(string k) => keywords.Remove(k);
-        public bool IsKeywordEnabled(string k) => keywords.Contains(k);
     }
 
     public class Mesh : Object
@@ -144,9 +135,6 @@ namespace UnityEngine
             }
         }
 
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
-        public void SetPixel(int x, int y, Color c) => pixels[y * width + x] = c;
-        public Color[] GetPixels() => (Color[])pixels.Clone();
         public Color[] GetPixels(int x, int y, int w, int h)
         {
             var r = new Color[w * h];
@@ -154,12 +142,7 @@ namespace UnityEngine
             return r;
         }
         public void SetPixels(Color[] c) => pixels = (Color[])c.Clone();
-        public void SetPixels(int x, int y, int w, int h, Color[] c)
-        {
-            for (int j = 0; j < h; j++) for (int i = 0; i < w; i++) pixels[(y + j) * width + x + i] = c[j * w + i];
-        }
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
     }
 
     public static class ImageConversion
@@ -194,8 +177,6 @@ namespace UnityEngine
             get => sharedMaterials.Length > 0 ? sharedMaterials[0] : null;
             set => sharedMaterials = new[] { value };
         }
-        public Material material { get => sharedMaterial; set => sharedMaterial = value; }
-        public Material[] materials { get => sharedMaterials; set => sharedMaterials = value; }
         protected virtual Mesh DrawnMesh => GetComponent<MeshFilter>()?.sharedMesh;
         // World bounds of the drawn mesh, from its corners.
         public Bounds bounds
@@ -214,7 +195,6 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh;
-        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
     }
 
     public class MeshRenderer : Renderer { }
@@ -223,7 +203,6 @@ namespace UnityEngine
     {
         public Mesh sharedMesh;
         public Transform rootBone;
-        public Transform[] bones = new Transform[0];
         public bool updateWhenOffscreen;
         protected override Mesh DrawnMesh => sharedMesh;
     }
@@ -243,7 +222,6 @@ namespace UnityEngine
         Vector3[] points = new Vector3[2];
         public int positionCount { get => points.Length; set => System.Array.Resize(ref points, value); }
         public void SetPosition(int i, Vector3 p) => points[i] = p;
-        public Vector3 GetPosition(int i) => points[i];
     }
 
     public enum LightType { Spot, Directional, Point }
@@ -277,20 +255,14 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public float fieldOfView = 60f;
         public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.isActiveAndEnabled && c.CompareTag("MainCamera"));
     }
 
-    public class Animator : Behaviour
-    {
-        public bool applyRootMotion;
-        public float speed = 1f;
-    }
+    public class Animator : Behaviour { }
 
     public class AnimationClip : Object
     {
         public float length = 1f;
-        public float frameRate = 30f;
         public bool isLooping;
     }
 }

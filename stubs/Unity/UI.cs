@@ -20,11 +20,6 @@ namespace UnityEngine.UI
         public int fillOrigin;
         public bool preserveAspect;
     }
-
-    public class RawImage : Graphic
-    {
-        public Texture texture;
-    }
 }
 
 namespace UnityEngine
