@@ -48,10 +48,12 @@ public static partial class DiveSound {
                 if (vars.Count > 0) clips[s.id] = vars;
             }
             if (clips.Count == 0) { Plugin.Log.LogWarning("No DiVE sounds could be read; Copy X stays silent."); return; }
-            mixer = new MixingSampleProvider(Format) { ReadFully = true };   // read through silence, so the device never stops
+            var m = new MixingSampleProvider(Format) { ReadFully = true };   // read through silence, so the device never stops
             output = new WaveOutEvent { DesiredLatency = 120, NumberOfBuffers = 3 };
-            output.Init(mixer);
+            output.Init(m);
             output.Play();
+            // Kept only once a device reads it; without one Play returns null instead of piling up inputs.
+            mixer = m;
             // Registered only once a device is open, so Shutdown has something to release.
             Application.quitting += Shutdown;
             Plugin.Log.LogInfo($"DiVE sounds loaded: {clips.Count} of {Sheets.Sounds.Length}");

@@ -40,8 +40,9 @@ static class ElementBadge {
         if (wanted) {
             var root = skill.characterBody && skill.characterBody.modelLocator ? skill.characterBody.modelLocator.modelTransform : null;
             visual = root ? root.GetComponentInChildren<CopyXVisual>() : null;
-            // Only bodies whose model carries a CopyXVisual get the badge.
-            wanted = visual != null;
+            // Only bodies whose model carries a CopyXVisual get the badge, and only when the next
+            // element has one: an Image without a sprite draws a white square.
+            wanted = visual != null && Badge(visual.NextElementId) != null;
         }
         // Hidden rather than destroyed, so the same object is reused.
         if (!wanted) { if (badge) badge.gameObject.SetActive(false); return; }

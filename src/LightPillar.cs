@@ -46,6 +46,9 @@ public class LightPillar : MonoBehaviour {
         pillar.born = Time.time;
     }
 
+    // The material is this pillar's own.
+    void OnDestroy() { Destroy(mat); }
+
     void LateUpdate() {
         float age = Time.time - born;
         if (age > life) { Destroy(gameObject); return; }

@@ -260,6 +260,12 @@ public class Surge : MonoBehaviour
         }
     }
 
+    // The arrow's material is this surge's own.
+    private void OnDestroy()
+    {
+        if (arrowMat) Destroy(arrowMat);
+    }
+
     // Arcs are re-jittered and the arrow texture swapped every 45ms; the light flickers.
     private void LateUpdate()
     {

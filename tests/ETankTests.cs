@@ -1,6 +1,9 @@
 // The E-Tank: its meter (job 10), its use on R or the key item button with the screen flash
 // (job 11), its HUD bar (job 12), and the element badge on the M2 icon (job 13).
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using RoR2;
 using RoR2.UI;
 using UnityEngine;
@@ -122,6 +125,21 @@ namespace CopyXSurvivor.Tests
             Engine.Run(0.5f);
             Assert.NotNull(badge.sprite);
             Assert.NotSame(fire, badge.sprite);
+            // Without its badge file the next element has no badge, not a blank square.
+            var file = Path.Combine(Path.GetDirectoryName(typeof(Plugin).Assembly.Location), "Icons", "badge_ice.png");
+            var sprites = (Dictionary<string, Sprite>)typeof(Plugin).Assembly.GetType("CopyXSurvivor.ElementBadge").GetField("sprites", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            File.Move(file, file + ".away");
+            try
+            {
+                sprites.Remove("charge_ice");
+                Engine.Run(0.05f);
+                Assert.False(badge.gameObject.activeSelf);
+            }
+            finally
+            {
+                File.Move(file + ".away", file);
+                sprites.Remove("charge_ice");
+            }
 
             // Another survivor gets neither the badge nor the bar.
             Game.Run(Content.Load<GameObject>("RoR2/Base/Commando/CommandoBody.prefab"));

@@ -12,6 +12,8 @@ using System.Reflection;
 using BepInEx;
 using BepInEx.Bootstrap;
 using CopyXExample;
+using NAudio.Wave;
+using NAudio.Wave.SampleProviders;
 using RoR2;
 using UnityEngine;
 
@@ -36,6 +38,9 @@ namespace CopyXSurvivor.Tests
             Program.WriteDiveInstall(DiveDir);
             Environment.SetEnvironmentVariable("COPYX_DIVE_DIR", DiveDir);
             Chainloader.Load<Plugin>();
+            // NAudio's output device needs Windows' winmm, so it can't open here and the plug-in
+            // mixes nothing: a mixer that nothing reads stands in for an open device.
+            typeof(DiveSound).GetField("mixer", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new MixingSampleProvider(WaveFormat.CreateIeeeFloatWaveFormat(48000, 2)) { ReadFully = true });
             StandInGame.Boot();
         }
 

@@ -80,9 +80,12 @@ namespace CopyXSurvivor.Tests
         public void HunterDashStrikesEachEnemyOnceAndAWallRestocksIt()
         {
             var lemurian = Game.Lemurian(body.transform.position + Vector3.forward * 3f);
+            // One close beside it: the strike on each reaches neither the other nor itself again.
+            var neighbour = Game.Lemurian(body.transform.position + Vector3.forward * 3f + Vector3.right * 0.8f);
             body.inputBank.moveVector = Vector3.forward;
             var log = Game.Log(() => { Game.Hold(ref body.inputBank.skill3, 0.05f); Engine.Run(0.5f); });
-            Assert.Equal(1, Count(log, "[damage] LemurianBody(Clone) takes 36 from CopyXBody(Clone) (Generic/Utility)"));
+            Assert.Equal(2, Count(log, "[damage] LemurianBody(Clone) takes 36 from CopyXBody(Clone) (Generic/Utility)"));
+            Assert.True(lemurian.healthComponent.health < lemurian.healthComponent.fullHealth && neighbour.healthComponent.health < neighbour.healthComponent.fullHealth);
             Assert.Equal(1, body.skillLocator.utility.stock);
 
             // Into the north wall: the dash ends early and the stock comes back.

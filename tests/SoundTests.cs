@@ -57,6 +57,21 @@ namespace CopyXSurvivor.Tests
         }
 
         [Fact]
+        public void WithoutAnOutputDeviceNothingIsMixed()
+        {
+            var field = typeof(DiveSound).GetField("mixer", Private);
+            var device = Mixer;
+            field.SetValue(null, null);
+            try
+            {
+                // Loaded again on this machine, where the output device can't open.
+                DiveSound.Load();
+                Assert.Null(DiveSound.Play("death_voice"));
+            }
+            finally { field.SetValue(null, device); }
+        }
+
+        [Fact]
         public void PlayKeepsTheRowsCooldownAndTheVolumeSettings()
         {
             Assert.NotNull(DiveSound.Play("rain_voice"));

@@ -84,12 +84,12 @@ namespace CopyXSurvivor.States
         {
             base.FixedUpdate();
             stopwatch += Time.fixedDeltaTime;
-            if (!isAuthority) return;
             if (stopwatch >= interval)
             {
                 // The key is read only when a shot is due, so a release ends the stream at the
-                // next interval rather than at once.
-                if (!IsKeyDownAuthority())
+                // next interval rather than at once. Only the authority reads it; other peers keep
+                // the rhythm to hear each shot.
+                if (isAuthority && !IsKeyDownAuthority())
                 {
                     outer.SetNextStateToMain();
                     return;

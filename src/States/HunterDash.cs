@@ -171,7 +171,8 @@ namespace CopyXSurvivor.States
                     inflictor = gameObject,
                     teamIndex = team,
                     position = at,
-                    radius = 0.6f,
+                    // Only this hurt box: a wider blast would reach a neighbour past the struck-once set.
+                    radius = 0.05f,
                     baseDamage = hit.damageCoef * damageStat,
                     baseForce = hit.force,
                     bonusForce = dir * (hit.force * 0.5f),
