@@ -49,11 +49,11 @@ namespace CopyXExample
             return 0;
         }
 
-        // One file per Dive_sources row, named by its bundleFile, holding what the plug-in reads from it.
+        // One file per DiveSources row, named by its bundleFile, holding what the plug-in reads from it.
         public static void WriteDiveInstall(string dir)
         {
             Directory.CreateDirectory(dir);
-            foreach (var row in Sheets.Dive_sources)
+            foreach (var row in Sheets.DiveSources)
             {
                 string path = Path.Combine(dir, row.bundleFile);
                 if (row.id == "model")

@@ -8,7 +8,7 @@ using UnityEngine;
 namespace CopyXSurvivor
 {
     // The player's own MEGA MAN X DiVE Offline install: found as the Hooks row "divepath" says, and
-    // its art rows of Dive_sources opened as asset bundles. The snd_* rows are DiveSound's.
+    // its art rows of DiveSources opened as asset bundles. The snd_* rows are DiveSound's.
     public static class DiveAssets
     {
         public static string DataDir;
@@ -18,7 +18,7 @@ namespace CopyXSurvivor
         public static readonly Dictionary<string, AnimationClip> Clips = new Dictionary<string, AnimationClip>();
         public static readonly Dictionary<string, Sprite> Sprites = new Dictionary<string, Sprite>();
 
-        static Sheets.DiveSourcesRow ModelRow => Sheets.Dive_sources.First(r => r.id == "model");
+        static Sheets.DiveSourcesRow ModelRow => Sheets.DiveSources.First(r => r.id == "model");
 
         /// <summary>The first of env COPYX_DIVE_DIR, the folders in paths.cfg, the configured folder
         /// and the Steam libraries that holds the install, else null.</summary>
@@ -74,7 +74,7 @@ namespace CopyXSurvivor
         {
             DataDir = FindDataDir(dir);
             if (DataDir == null) { Error = "the model bundle " + ModelRow.bundleFile + " is not in " + dir; return false; }
-            foreach (var row in Sheets.Dive_sources.Where(r => !r.id.StartsWith("snd_")))
+            foreach (var row in Sheets.DiveSources.Where(r => !r.id.StartsWith("snd_")))
             {
                 var bundle = AssetBundle.LoadFromFile(Path.Combine(DataDir, row.bundleFile));
                 if (bundle == null)

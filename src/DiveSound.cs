@@ -16,7 +16,7 @@ public static partial class DiveSound {
     /// The bank file of the "snd_voice" source; sounds from this bank skip the effects volume in
     /// Play.
     /// </summary>
-    static readonly string VoiceBank = Array.Find(Sheets.Dive_sources, r => r.id == "snd_voice")?.bundleFile;
+    static readonly string VoiceBank = Array.Find(Sheets.DiveSources, r => r.id == "snd_voice")?.bundleFile;
 
     static readonly Dictionary<string, List<float[]>> clips = [];       // id -> variations
     static readonly Dictionary<string, float> lastPlayed = [];

@@ -229,7 +229,7 @@ namespace CopyXSurvivor {
             } };
 
         /// <summary>
-        /// Each bank is the bundleFile of a row in Dive_sources: snd_voice, snd_skills or
+        /// Each bank is the bundleFile of a row in DiveSources: snd_voice, snd_skills or
         /// snd_moves. awbIndex is a string because rain_voice, rain_sound and etank_voice list two
         /// comma-separated entries.
         /// </summary>
@@ -313,7 +313,7 @@ namespace CopyXSurvivor {
         /// These ids are the names other tables point at. Skills.icon, Animations.source and
         /// Survivor.portraitSource all use them, so an id here must not be renamed on its own.
         /// </summary>
-        public static readonly DiveSourcesRow[] Dive_sources = new DiveSourcesRow[] { new DiveSourcesRow {
+        public static readonly DiveSourcesRow[] DiveSources = new DiveSourcesRow[] { new DiveSourcesRow {
                 // The use text records that one prefab holds both looks. Unchange_* parts are the
                 // normal form and Changed_* parts are the Seraph form.
                 id = "model", bundleFile = "2096caa746641aee6cf07030418d1b46", asset = @"assets/main/art/newmodel/character/ch035_copyx (m)/ch035_000_u_s.prefab",

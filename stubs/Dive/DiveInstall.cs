@@ -1,5 +1,5 @@
 // Stand-in for the player's MEGA MAN X DiVE Offline install: writes its files into a folder, one
-// file per Dive_sources row, named by its bundleFile. The art rows are stand-in asset bundles (the
+// file per DiveSources row, named by its bundleFile. The art rows are stand-in asset bundles (the
 // text format that stubs/Unity/AssetBundle.cs describes); the sound rows are CRI sound banks of
 // short HCA tones.
 using System.Collections.Generic;
