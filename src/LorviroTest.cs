@@ -10,10 +10,6 @@ namespace CopyXSurvivor
     // commands that exercise us and writes the pass/fail results where the runner reads them.
     public class LorviroTest : MonoBehaviour
     {
-        /// <summary>
-        /// Every result goes to the log, even when checks are off or the check was already
-        /// reported.
-        /// </summary>
         public const string Slug = "copy-x-survivor";
         static readonly HashSet<string> reported = new HashSet<string>();
         static readonly List<string> early = new List<string>();
@@ -55,6 +51,10 @@ namespace CopyXSurvivor
                 return (bool)active;
             }
         }
+        /// <summary>
+        /// Every result goes to the log, even when checks are off or the check was already
+        /// reported.
+        /// </summary>
         public static void Report(string check, bool ok, string why)
         {
             Plugin.Log?.LogInfo("[test] " + (ok ? "pass" : "fail") + " " + check + (ok ? "" : ": " + why));
@@ -191,7 +191,7 @@ namespace CopyXSurvivor
             weapon.SetNextState(new States.FireLightOrb());
             yield return new WaitForSeconds(0.7f);
             weapon.SetNextState(new States.LightRain());
-            yield return new WaitForSeconds(SeraphTransform_Left(seraphSm));
+            yield return new WaitForSeconds(SeraphTimeLeft(seraphSm));
             bool backToNormal = vis && !vis.IsSeraph
                 && body.skillLocator.primary.skillDef == Content.SkillDefs["CopyBuster"]
                 && vis.Scheme == "base";
@@ -238,14 +238,14 @@ namespace CopyXSurvivor
             if (cm) Plugin.Log.LogInfo("[diag] baseRendererInfos " + cm.baseRendererInfos.Length + " first " + (cm.baseRendererInfos.Length > 0 && cm.baseRendererInfos[0].renderer ? cm.baseRendererInfos[0].renderer.name : "-"));
         }
         /// <summary>
-        /// Time left in the transform, counting it as 8 seconds long plus a 1 second margin, and
+        /// Time left in the transform, counting its 8 second Duration plus a 1 second margin, and
         /// never less than 0.5 seconds. At a fixedAge of 2.2 this gives 6.8 seconds. If the state
         /// has already ended, it waits 1 second.
         /// </summary>
-        static float SeraphTransform_Left(EntityStateMachine m)
+        static float SeraphTimeLeft(EntityStateMachine m)
         {
             var s = m.state as States.SeraphTransform;
-            return s == null ? 1 : Mathf.Max(0.5f, 8f - s.fixedAge + 1f);
+            return s == null ? 1 : Mathf.Max(0.5f, States.SeraphTransform.Duration - s.fixedAge + 1f);
         }
     }
 }
