@@ -41,7 +41,7 @@ namespace CopyXSurvivor
             SeraphYaw = Config.Bind("Seraph", "Yaw", 0f, "Turn the Seraph form's model (degrees).");
             SeraphScale = Config.Bind("Seraph", "Scale", 1f, "Size of the Seraph form's model.");
             // The default is the tank's own full-at-damage value.
-            ETankDamageToFill = Config.Bind("E-Tank", "DamageToFill", (float)ETank.Row.fullAtDamage, "How much damage Copy X must deal to fill the E-Tank. A flat amount: slow to fill early in a run, quick once he has items.");
+            ETankDamageToFill = Config.Bind("E-Tank", "DamageToFill", ETank.Row.fullAtDamage, "How much damage Copy X must deal to fill the E-Tank. A flat amount: slow to fill early in a run, quick once he has items.");
             ETankOnSpecial = Config.Bind("E-Tank", "UseWithSpecial", true, "true: when the E-Tank is full, your Special (R) uses it instead of Seraph Ascension. false: use the E-Tank with its own button, the key item button (F by default, rebindable in the game's controls).");
             SoundOn = Config.Bind("Sound", "VoiceAndSounds", true, "Play Copy X's voice lines and sounds from your MEGA MAN X DiVE Offline install.");
             // The range lets BepInEx keep the value between 0 and 1.

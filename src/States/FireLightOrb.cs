@@ -26,7 +26,6 @@ namespace CopyXSurvivor.States
             if (isAuthority)
             {
                 Ray aim = GetAimRay();
-                DamageTypeCombo tag = DamageTypeCombo.GenericPrimary;
                 // Spawned 1.5 units along the aim, so the orb starts ahead of the body.
                 ProjectileManager.instance.FireProjectile(new FireProjectileInfo
                 {
@@ -37,7 +36,7 @@ namespace CopyXSurvivor.States
                     damage = row.damageCoef * damageStat,
                     force = row.force,
                     crit = RollCrit(),
-                    damageTypeOverride = tag,
+                    damageTypeOverride = DamageTypeCombo.GenericPrimary,
                 });
             }
         }

@@ -51,7 +51,6 @@ namespace CopyXSurvivor.States
             Util.PlaySound(row.sound, gameObject);
             EffectManager.SpawnEffect(Content.Fx(row.effect),
                 new EffectData { origin = at, scale = row.radius }, true);
-            DamageTypeCombo tag = DamageTypeCombo.GenericSecondary;
             new BlastAttack
             {
                 attacker = gameObject,
@@ -65,7 +64,7 @@ namespace CopyXSurvivor.States
                 procCoefficient = row.procCoef,
                 // No falloff: the whole beam deals its full damage.
                 falloffModel = BlastAttack.FalloffModel.None,
-                damageType = tag,
+                damageType = DamageTypeCombo.GenericSecondary,
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
             }.Fire();
         }
