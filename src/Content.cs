@@ -452,13 +452,13 @@ namespace CopyXSurvivor
             }
 
             // the renderer SeraphModel attaches to the model, when there is one
-            var visor = SeraphModel.Attach(dive.transform);
-            if (visor)
+            var seraph = SeraphModel.Attach(dive.transform);
+            if (seraph)
             {
                 infos.Add(new CharacterModel.RendererInfo
                 {
-                    renderer = visor,
-                    defaultMaterial = visor.sharedMaterial,
+                    renderer = seraph,
+                    defaultMaterial = seraph.sharedMaterial,
                     defaultShadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On,
                     ignoreOverlays = false
                 });
