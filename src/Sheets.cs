@@ -1,22 +1,3 @@
-using System;
-using System.Linq;
-using BepInEx;
-using BepInEx.Configuration;
-using BepInEx.Logging;
-using HarmonyLib;
-using KinematicCharacterController;
-using NAudio.Wave;
-using RoR2;
-using RoR2.ContentManagement;
-using RoR2.Projectile;
-using RoR2.Skills;
-using RoR2.UI;
-using UnityEngine;
-using UnityEngine.AddressableAssets;
-using UnityEngine.Networking;
-using UnityEngine.Playables;
-using Random = UnityEngine.Random;
-
 namespace CopyXSurvivor {
     // Everything from the spreadsheet.
     public static class Sheets {
